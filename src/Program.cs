@@ -68,6 +68,12 @@ namespace davcnaBlagajnaConsole
                     FursGrafikaQr.QrKodaTip = nastavitveNiz[11].Split('"')[1];
                     FursGrafikaQr.QrKodaVelikost = int.Parse(nastavitveNiz[12].Split('"')[1]);
                 }
+                // Line 13 is optional: the service address, which replaces the FURS address that
+                // DebugFursa picks.
+                if (nastavitveNiz.Length > 13)
+                {
+                    DavcnaBlagajnaNastavitve.NaslovStoritve = nastavitveNiz[13].Split('"')[1];
+                }
 
 
             }
