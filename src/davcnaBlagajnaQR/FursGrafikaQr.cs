@@ -35,10 +35,16 @@ namespace davcnaBlagajnaQR
         /// Writes the QR code of FURS's 60-digit text: the ZOI as a decimal number padded to 39
         /// digits, the tax number, the issue time as yyMMddHHmmss and a check digit, the sum of
         /// the 59 digits modulo 10. The image goes to the output file's path with its extension
-        /// replaced by QrKodaTip.
+        /// replaced by QrKodaTip. Without a tax number (XML input, or one already used) no image
+        /// is made.
         /// </summary>
         public static void IzdelajQr(string zoi, string davcnaStevilka, DateTime casIzdaje, string izhodnaDatoteka)
         {
+            if (string.IsNullOrEmpty(davcnaStevilka))
+            {
+                return;
+            }
+
             string stevke = BigInteger.Parse("0" + zoi, NumberStyles.HexNumber).ToString(CultureInfo.InvariantCulture).PadLeft(39, '0')
                 + davcnaStevilka + casIzdaje.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
             _qrBesedilo = stevke + stevke.Sum(stevka => stevka - '0') % 10;
