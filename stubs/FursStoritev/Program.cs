@@ -50,9 +50,9 @@ namespace FursStoritev
                     zahteva.Load(povezava.Request.InputStream);
                     odgovor = Odgovori(zahteva);
                 }
-                catch (XmlException e)
+                catch (Exception e)
                 {
-                    odgovor = Odgovor("InvoiceResponse", Napaka("S001", "Sporočilo ni veljaven XML: " + e.Message));
+                    odgovor = Odgovor("InvoiceResponse", Napaka("S001", "Zahtevka ni mogoče prebrati: " + e.Message));
                 }
 
                 Console.WriteLine(odgovor);
