@@ -317,8 +317,8 @@ namespace davcnaBlagajnaConsole
         }
 
         /// <summary>
-        /// Watcher mode. Files already in the folder are handled first, and only then are events
-        /// enabled, so files present at start-up are not missed while the watcher is being set up.
+        /// Watcher mode. Events are enabled first, and only then are the files already in the
+        /// folder handled, so a file written while the start-up scan is sending is not missed.
         /// </summary>
         private static void ObdelavaPrekoDatoteke(string mapa)
         {
@@ -326,16 +326,6 @@ namespace davcnaBlagajnaConsole
 
             if (Directory.Exists(mapa))
             {
-                // The "*.DB_in.txt" pattern is matched case-insensitively by the file system on
-                // Windows, which is why the output names below are built from a lowercased path.
-                string[] datoteke = Directory.GetFiles(mapa, "*.DB_in.txt");
-                Console.WriteLine("Pregled obstojecih datotek tipa *.DB_in.txt v mapi: " + mapa);
-                foreach (string d in datoteke)
-                {
-                    OnFound(d);
-                }
-
-
                 watcher.Path = mapa;
                 // Only LastWrite changes raise events, so a file is picked up when its content is
                 // written, through the Changed event rather than Created.
@@ -345,6 +335,16 @@ namespace davcnaBlagajnaConsole
 
                 watcher.Changed += new FileSystemEventHandler(OnCreated);
                 watcher.EnableRaisingEvents = true;
+
+                // The "*.DB_in.txt" pattern is matched case-insensitively by the file system on
+                // Windows, which is why the output names below are built from a lowercased path.
+                string[] datoteke = Directory.GetFiles(mapa, "*.DB_in.txt");
+                Console.WriteLine("Pregled obstojecih datotek tipa *.DB_in.txt v mapi: " + mapa);
+                foreach (string d in datoteke)
+                {
+                    OnFound(d);
+                }
+
                 Console.WriteLine("Cakam na datoteke tipa *.DB_in.txt v mapi: " + mapa);
                 // Keeps the process alive so watcher events can arrive. It ends only when the
                 // console delivers a 'q' character.
@@ -365,6 +365,9 @@ namespace davcnaBlagajnaConsole
         {
             try
             {
+                while (Interlocked.CompareExchange(ref _datotekaVdelu, true, false))
+                {
+                }
                 if (File.Exists(datoteka))
                 {
                     Console.WriteLine("Datoteka: " + datoteka + " zaznana");
@@ -387,10 +390,11 @@ namespace davcnaBlagajnaConsole
                     
                    
                 }
+                _datotekaVdelu = false;
             }
             catch 
             {
-               
+                _datotekaVdelu = false;
                 // Rethrown exceptions leave the start-up loop, so one bad file stops the scan of
                 // the remaining ones.
                 throw;
@@ -409,11 +413,10 @@ namespace davcnaBlagajnaConsole
         {
             try
             {
-                while (_datotekaVdelu)
+                while (Interlocked.CompareExchange(ref _datotekaVdelu, true, false))
                 {
                     
                 }
-                _datotekaVdelu = true;
                 
                 // The same file can raise several Changed events, and it is deleted after the
                 // first one is handled, so later events find it gone and do nothing.
