@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using davcnaBlagajnaKnjiznica;
 using davcnaBlagajnaQR;
-using VAT = davcnaBlagajnaKnjiznica.VAT;
 
 namespace davcnaBlagajnaConsole
 {
@@ -445,7 +444,7 @@ namespace davcnaBlagajnaConsole
             {
                 // After any failure the handler pauses for one second before releasing the flag,
                 // so a file that is still being written is not retried at once.
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
                 _datotekaVdelu = false;
             }
         }
@@ -519,7 +518,7 @@ namespace davcnaBlagajnaConsole
                 {
                     // "1" means quiet, so printing is turned off. "0" means printing is on. Any
                     // other value stops with an error.
-                    _izpisuj = args[3].Equals("1") ? false : true;
+                    _izpisuj = !args[3].Equals("1");
                 }
                 else
                 {
@@ -727,13 +726,13 @@ namespace davcnaBlagajnaConsole
 
                         TaxesPerSeller = new TaxesPerSeller
                         {
-                            SellerTaxNumber = vsebinaDatoteke[20].Trim().Length > 0 ? int.Parse(vsebinaDatoteke[20].Trim()) : (int?) null,
-                            ExemptVATTaxableAmount = vsebinaDatoteke[15].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[15].Trim()) : (decimal?) null,
-                            ReverseVATTaxableAmount = vsebinaDatoteke[16].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[16].Trim()) : (decimal?)null,
-                            NontaxableAmount = vsebinaDatoteke[17].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[17].Trim()) : (decimal?) null,
-                            SpecialTaxRulesAmount = vsebinaDatoteke[18].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[18].Trim()) : (decimal?) null,
-                            OtherTaxesAmount = vsebinaDatoteke[19].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[19].Trim()) : (decimal?) null,
-                            Vats = listaVat is null ? null : listaVat
+                            SellerTaxNumber = vsebinaDatoteke[20].Trim().Length > 0 ? int.Parse(vsebinaDatoteke[20].Trim()) : null,
+                            ExemptVATTaxableAmount = vsebinaDatoteke[15].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[15].Trim()) : null,
+                            ReverseVATTaxableAmount = vsebinaDatoteke[16].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[16].Trim()) : null,
+                            NontaxableAmount = vsebinaDatoteke[17].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[17].Trim()) : null,
+                            SpecialTaxRulesAmount = vsebinaDatoteke[18].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[18].Trim()) : null,
+                            OtherTaxesAmount = vsebinaDatoteke[19].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[19].Trim()) : null,
+                            Vats = listaVat
                         }
 
                     }
@@ -1142,9 +1141,9 @@ namespace davcnaBlagajnaConsole
                 if (DavcnaBlagajnaNastavitve.tipDatoteke == DavcnaBlagajnaNastavitve.TipDatoteke.Text)
                 {
 
-                    CultureInfo customCulture = (CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
+                    CultureInfo customCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
                     customCulture.NumberFormat.NumberDecimalSeparator = ",";
-                    System.Threading.Thread.CurrentThread.CurrentCulture = customCulture;
+                    Thread.CurrentThread.CurrentCulture = customCulture;
 
 
 
@@ -1168,7 +1167,7 @@ namespace davcnaBlagajnaConsole
                     // Line 26 controls sending. Empty or anything but "0" means send, and "0"
                     // means only the ZOI is produced. The emptiness check uses the untrimmed line,
                     // so a line of spaces also counts as send.
-                    potrdiObstoj = vsebinaDatoteke[26].Length > 0 ? (!vsebinaDatoteke[26].Trim().Equals("0") ? true : false) : true;
+                    potrdiObstoj = vsebinaDatoteke[26].Length > 0 ? !vsebinaDatoteke[26].Trim().Equals("0") : true;
 
 
 
@@ -1249,17 +1248,17 @@ namespace davcnaBlagajnaConsole
                             PaymentAmount = decimal.Parse(vsebinaDatoteke[8].Trim()),
                             TaxesPerSeller = new TaxesPerSeller
                             {
-                                SellerTaxNumber = vsebinaDatoteke[27].Trim().Length > 0 ? int.Parse(vsebinaDatoteke[27].Trim()) : (int?) null,
-                                ExemptVATTaxableAmount = vsebinaDatoteke[15].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[15].Trim()) : (decimal?) null,
-                                ReverseVATTaxableAmount = vsebinaDatoteke[16].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[16].Trim()) : (decimal?) null,
-                                NontaxableAmount = vsebinaDatoteke[17].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[17].Trim()) : (decimal?) null,
-                                SpecialTaxRulesAmount = vsebinaDatoteke[18].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[18].Trim()) : (decimal?) null,
-                                OtherTaxesAmount = vsebinaDatoteke[19].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[19].Trim()) : (decimal?) null,
-                                Vats = listaVat is null ? null : listaVat
+                                SellerTaxNumber = vsebinaDatoteke[27].Trim().Length > 0 ? int.Parse(vsebinaDatoteke[27].Trim()) : null,
+                                ExemptVATTaxableAmount = vsebinaDatoteke[15].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[15].Trim()) : null,
+                                ReverseVATTaxableAmount = vsebinaDatoteke[16].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[16].Trim()) : null,
+                                NontaxableAmount = vsebinaDatoteke[17].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[17].Trim()) : null,
+                                SpecialTaxRulesAmount = vsebinaDatoteke[18].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[18].Trim()) : null,
+                                OtherTaxesAmount = vsebinaDatoteke[19].Trim().Length > 0 ? decimal.Parse(vsebinaDatoteke[19].Trim()) : null,
+                                Vats = listaVat
                             },
 
                             OperatorTaxNumber = vsebinaDatoteke[20].Trim(),
-                            SubsequentSubmit = vsebinaDatoteke[21].Trim().Length > 0 ? (vsebinaDatoteke[21].Trim().Equals("true") ? (bool?) true : (bool?) null) : (bool?) null,
+                            SubsequentSubmit = vsebinaDatoteke[21].Trim().Length > 0 ? (vsebinaDatoteke[21].Trim().Equals("true") ? true : null) : null,
                             ProtectedID = "",
                             ReferenceInvoice = referencnaFaktura
                         }
@@ -1350,7 +1349,7 @@ namespace davcnaBlagajnaConsole
             // When sending is switched off, the request is still signed so that the ZOI exists.
             // The output file then gets the ZOI and two empty lines, which keeps the three-line
             // layout.
-            if (potrdiObstoj == false)
+            if (!potrdiObstoj)
             {
                 try
                 {
