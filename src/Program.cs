@@ -702,7 +702,7 @@ namespace davcnaBlagajnaConsole
                 // number, 5 premise, 6 customer VAT number, 7 and 8 amounts, 15 to 19 other tax
                 // amounts, 20 seller tax number. Empty optional lines become null, so they are
                 // left out of the request.
-                InvoiceRequest dolociPodatke = new InvoiceRequest
+                zahtevekObjektVKR = new InvoiceRequest
                 {
                     Header = new _Header
                     {
@@ -740,7 +740,6 @@ namespace davcnaBlagajnaConsole
 
 
 
-                zahtevekObjektVKR = dolociPodatke;
             }
 
             
@@ -749,8 +748,7 @@ namespace davcnaBlagajnaConsole
 
             // No certificate means nothing can be signed. The "NP;NP;" prefix keeps the same field
             // count as a normal reply line.
-            Certificate certifikat = DavcnaBlagajnaNastavitve.Mojcertifikat;
-            if (certifikat == null)
+            if (DavcnaBlagajnaNastavitve.Mojcertifikat == null)
             {
                 if(_izpisuj)
                 {
@@ -907,7 +905,7 @@ namespace davcnaBlagajnaConsole
                 // Text layout: 0 tax number, 1 premise id, 2 validity date, 3 notes, 14 software
                 // supplier tax number, and an optional closing tag on line 15 that is read only
                 // when the file has at least 16 lines.
-                BusinessPremiseRequest izpolnjenPredlog = new BusinessPremiseRequest
+                zahtevekObjekt = new BusinessPremiseRequest
                 {
                     Header = new _Header
                     {
@@ -934,13 +932,11 @@ namespace davcnaBlagajnaConsole
                     }
                 };
 
-                zahtevekObjekt = izpolnjenPredlog;
             }
 
             // The remaining steps (read or build, sign, send and report) match UstvariVKR,
             // including the two-line output file.
-            Certificate certifikat = DavcnaBlagajnaNastavitve.Mojcertifikat;
-            if (certifikat == null)
+            if (DavcnaBlagajnaNastavitve.Mojcertifikat == null)
             {
                 if(_izpisuj)
                 {
@@ -1062,8 +1058,7 @@ namespace davcnaBlagajnaConsole
             
             
             
-            Certificate certifikat = DavcnaBlagajnaNastavitve.Mojcertifikat;
-            if (certifikat == null)
+            if (DavcnaBlagajnaNastavitve.Mojcertifikat == null)
             {
                 Console.WriteLine("NP;NP;Napaka, certifikata ni mogoče najti ali prebrati.");
                 return;
@@ -1225,7 +1220,7 @@ namespace davcnaBlagajnaConsole
                     // premise, device and invoice number, 6 customer VAT number, 7 and 8 amounts,
                     // 15 to 19 other amounts, 20 operator tax number, 21 subsequent submit, 27
                     // seller tax number.
-                    InvoiceRequest izpolnjenPredlog = new InvoiceRequest
+                    zahtevekObjekt = new InvoiceRequest
                     {
                         Header = new _Header
                         {
@@ -1264,7 +1259,6 @@ namespace davcnaBlagajnaConsole
                         }
                     };
 
-                    zahtevekObjekt = izpolnjenPredlog;
 
                     // The QR code needs the tax number and issue time, so they are kept outside
                     // the request object. XML input does not set them.
@@ -1273,8 +1267,7 @@ namespace davcnaBlagajnaConsole
                 }
 
 
-            Certificate certifikat = DavcnaBlagajnaNastavitve.Mojcertifikat;
-            if (certifikat == null)
+            if (DavcnaBlagajnaNastavitve.Mojcertifikat == null)
             {
                 if(_izpisuj)
                 {
