@@ -297,8 +297,8 @@ namespace davcnaBlagajnaConsole
                     // message.
                     string izracunaniZoi = ZOI.IzracunajPoStringu(vhod);
 
-                    string[] testNiz = { izracunaniZoi };
-                    File.WriteAllLines(izhodnaDatoteka, testNiz);
+                    string[] izhodneVrstice = { izracunaniZoi };
+                    File.WriteAllLines(izhodnaDatoteka, izhodneVrstice);
                     Console.WriteLine(izracunaniZoi);
                 }
                 catch (Exception )
@@ -838,8 +838,8 @@ namespace davcnaBlagajnaConsole
                  
                  if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
                  {
-                     string[] testNiz = {DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? ""};
-                     File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                     string[] izhodneVrstice = {DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? ""};
+                     File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
                  }
 
                  return;
@@ -849,8 +849,8 @@ namespace davcnaBlagajnaConsole
              // description.
              if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
              {
-                 string[] testNiz = {DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? ""};
-                 File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                 string[] izhodneVrstice = {DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? ""};
+                 File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
              }
              if (_izpisuj)
              {
@@ -877,12 +877,12 @@ namespace davcnaBlagajnaConsole
 
                 string[] vsebinaDatoteke = File.ReadAllLines(DavcnaBlagajnaNastavitve.VhodnaDatoteka);
 
-                RealEstateBP izPodatki = null;
+                RealEstateBP nepremicnina = null;
                 // An empty premise type on line 4 means a real-estate premise, whose data comes
                 // from lines 5 to 13. Otherwise the type is sent and RealEstateBP stays null.
                 if (vsebinaDatoteke[4].Trim().Length == 0)
                 {
-                    izPodatki = new RealEstateBP
+                    nepremicnina = new RealEstateBP
                     {
                         PropertyID = new PropertyID
                         {
@@ -923,7 +923,7 @@ namespace davcnaBlagajnaConsole
                         BPIdentifier = new BPIdentifier
                         {
                             PremiseType = vsebinaDatoteke[4].Trim().Length>0 ? vsebinaDatoteke[4].Trim():null,
-                            RealEstateBP = izPodatki
+                            RealEstateBP = nepremicnina
                         },
                         SoftwareSupplier = new SoftwareSupplier
                         {
@@ -1019,8 +1019,8 @@ namespace davcnaBlagajnaConsole
 
                 if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
                 {
-                    string[] testNiz = { DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
-                    File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                    string[] izhodneVrstice = { DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
+                    File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
                 }
 
                 return;
@@ -1028,8 +1028,8 @@ namespace davcnaBlagajnaConsole
 
             if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
             {
-                string[] testNiz = { DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
-                File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                string[] izhodneVrstice = { DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
+                File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
             }
             if (_izpisuj)
             {
@@ -1348,8 +1348,8 @@ namespace davcnaBlagajnaConsole
                 {
                     if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
                     {
-                        string[] testNiz = { DavcnaBlagajnaNastavitve.IzracunanZoi, "", "" };
-                        File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                        string[] izhodneVrstice = { DavcnaBlagajnaNastavitve.IzracunanZoi, "", "" };
+                        File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
                         if (FursGrafikaQr.QrKodaIzdelava)
                         {
                             FursGrafikaQr.IzdelajQr(DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.QrInvoiceTaxNumber, DavcnaBlagajnaNastavitve.QrInvoiceIssueDateTime, DavcnaBlagajnaNastavitve.IzhodnaDatoteka);
@@ -1400,8 +1400,8 @@ namespace davcnaBlagajnaConsole
 
                 if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
                 {
-                    string[] testNiz = { DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
-                    File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                    string[] izhodneVrstice = { DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
+                    File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
                     if (FursGrafikaQr.QrKodaIzdelava)
                     {
                         FursGrafikaQr.IzdelajQr(DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.QrInvoiceTaxNumber, DavcnaBlagajnaNastavitve.QrInvoiceIssueDateTime, DavcnaBlagajnaNastavitve.IzhodnaDatoteka);
@@ -1416,8 +1416,8 @@ namespace davcnaBlagajnaConsole
             // reply has no error text.
             if (DavcnaBlagajnaNastavitve.IzhodnaDatoteka != null)
             {
-                string[] testNiz = { DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
-                File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, testNiz);
+                string[] izhodneVrstice = { DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.OdgFursNodeId ?? "NP", DavcnaBlagajnaNastavitve.OdgFursResponseOpisNapake ?? "" };
+                File.WriteAllLines(DavcnaBlagajnaNastavitve.IzhodnaDatoteka, izhodneVrstice);
                 if (FursGrafikaQr.QrKodaIzdelava)
                 {
                     FursGrafikaQr.IzdelajQr(DavcnaBlagajnaNastavitve.IzracunanZoi, DavcnaBlagajnaNastavitve.QrInvoiceTaxNumber, DavcnaBlagajnaNastavitve.QrInvoiceIssueDateTime, DavcnaBlagajnaNastavitve.IzhodnaDatoteka);
